@@ -1333,7 +1333,7 @@ namespace SynoFen
                                 else
                                 {
                                     // Not success uninstall and delete an uninstall registory.
-                                    DeleteUninstallRegistry(regKey);
+                                    DeleteUninstallRegistry(subkey);
                                 }
                             }
                         }
