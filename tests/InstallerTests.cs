@@ -116,6 +116,19 @@ namespace SynoFen.Tests
             Assert.Empty(Entries());
         }
 
+        [Fact]
+        public void InstallRemovesTheEntryOfAnOlderVersion()
+        {
+            string oldEntry = UninstallKey + @"\OptoPortOld";
+            WriteKey(oldEntry, "Publisher", "DORVAVIK CO.,LTD", "DisplayName", "Windows Driver Package - DORVAVIK CO.,LTD (OptoPortService) Ports",
+                "DisplayVersion", "05/10/2019 2.0.0.0", "UninstallString", @"C:\Program Files\DIFX\DPInst.exe /u C:\OptoPort\OptoPort.inf");
+
+            Assert.Equal(0, Run("/s"));
+            Assert.False(Directory.Exists(KeyFolder(oldEntry)));
+            Assert.Single(Entries(), entry => entry.Contains(" 3.0.0.0<"));
+            Assert.Contains("DeleteUninstallRegistry OK!!", Log());
+        }
+
         private static string Top([CallerFilePath] string file = "")
         {
             return Path.GetDirectoryName(Path.GetDirectoryName(file));
