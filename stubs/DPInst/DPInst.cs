@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
@@ -44,14 +45,7 @@ namespace SynoFen.Stubs
             string provider = Value(entries, "Version", "Provider");
             string[] driverVer = Value(entries, "Version", "DriverVer").Split(',');
             string driverClass = Value(entries, "Version", "Class");
-            string[] addService = null;
-            foreach (KeyValuePair<string, string> entry in entries)
-            {
-                if (addService == null && entry.Key.EndsWith(".AddService", StringComparison.OrdinalIgnoreCase))
-                {
-                    addService = entry.Value.Split(',');
-                }
-            }
+            string[] addService = entries.First(entry => entry.Key.EndsWith(".AddService", StringComparison.OrdinalIgnoreCase)).Value.Split(',');
             string service = addService[0].Trim();
 
             RegistryKey uninstallEntry = Registry.LocalMachine.CreateSubKey(UninstallKey + @"\" + EntryName(inf));
@@ -69,15 +63,16 @@ namespace SynoFen.Stubs
 
         static int Uninstall(string inf)
         {
-            RegistryKey uninstallKey = Registry.LocalMachine.OpenSubKey(UninstallKey, true);
             string name = EntryName(inf);
-            if (uninstallKey == null || uninstallKey.OpenSubKey(name) == null)
+            using (RegistryKey uninstallKey = Registry.LocalMachine.OpenSubKey(UninstallKey, true))
             {
-                return 0;
+                if (uninstallKey == null || uninstallKey.OpenSubKey(name) == null)
+                {
+                    return 0;
+                }
+                uninstallKey.DeleteSubKeyTree(name);
+                return 1;
             }
-            uninstallKey.DeleteSubKeyTree(name);
-            uninstallKey.Close();
-            return 1;
         }
 
         /// <summary>
