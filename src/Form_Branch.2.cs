@@ -42,9 +42,9 @@ namespace SynoFen
         {
             public uint dwOemId;
             public uint dwPageSize;
-            public uint lpMinimumApplicationAddress;
-            public uint lpMaximumApplicationAddress;
-            public uint dwActiveProcessorMask;
+            public UIntPtr lpMinimumApplicationAddress;
+            public UIntPtr lpMaximumApplicationAddress;
+            public UIntPtr dwActiveProcessorMask;
             public uint dwNumberOfProcessors;
             public uint dwProcessorType;
             public uint dwAllocationGranularity;
@@ -115,7 +115,7 @@ namespace SynoFen
           int dwSpMinorVersion,
           out uint pdwReturnedProductType);
 
-        [DllImport("Kernel32.dll")]
+        [DllImport("Kernel32.dll", EntryPoint = "GetNativeSystemInfo")]
         public static extern bool GetSystemInfo(ref SYSTEM_INFO sysInfo);
 
 

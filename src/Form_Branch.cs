@@ -76,14 +76,14 @@ namespace SynoFen
         public struct SYSTEM_INFO
         {
             /// <summary>
-            /// GetSystemInfo puts the processor architecture in the low 16 bits of this first
-            /// field. The handlers accept only 0 (32-bit) and 9 (64-bit).
+            /// GetNativeSystemInfo puts the processor architecture in the low 16 bits of this
+            /// first field. The handlers accept only 0 (32-bit) and 9 (64-bit).
             /// </summary>
             public UInt32 dwOemId;
             public UInt32 dwPageSize;
-            public UInt32 lpMinimumApplicationAddress;
-            public UInt32 lpMaximumApplicationAddress;
-            public UInt32 dwActiveProcessorMask;
+            public UIntPtr lpMinimumApplicationAddress;
+            public UIntPtr lpMaximumApplicationAddress;
+            public UIntPtr dwActiveProcessorMask;
             public UInt32 dwNumberOfProcessors;
             public UInt32 dwProcessorType;
             public UInt32 dwAllocationGranularity;
@@ -94,7 +94,7 @@ namespace SynoFen
         [DllImport("Kernel32.dll", EntryPoint = "GetProductInfo")]
         public static extern bool GetProductInfo(int dwOSMajorVersion, int dwOSMinorVersion, int dwSpMajorVersion, int dwSpMinorVersion, out uint pdwReturnedProductType);
 
-        [DllImport("Kernel32.dll", EntryPoint = "GetSystemInfo")]
+        [DllImport("Kernel32.dll", EntryPoint = "GetNativeSystemInfo")]
         public static extern bool GetSystemInfo(ref SYSTEM_INFO sysInfo);
 
         // DriverData

@@ -1,8 +1,9 @@
 /*
- * Stand-in for the two kernel32 functions the installer calls, GetVersionExA and GetSystemInfo:
- * Windows is a host this machine lacks. stubs/run builds this library and LD_PRELOADs it, so
- * Mono's kernel32.dll P/Invokes resolve here. By default it stands for a Windows 10.0
- * workstation on a 64-bit processor; these environment variables make it stand for another:
+ * Stand-in for the two kernel32 functions the installer calls, GetVersionExA and
+ * GetNativeSystemInfo: Windows is a host this machine lacks. stubs/run builds this library and
+ * LD_PRELOADs it, so Mono's kernel32.dll P/Invokes resolve here. By default it stands for a
+ * Windows 10.0 workstation on a 64-bit processor; these environment variables make it stand
+ * for another:
  *   KERNEL32_VERSION       major.minor[.build] of Windows, default 10.0.19045
  *   KERNEL32_PRODUCT_TYPE  1 workstation (default), 2 domain controller, 3 server
  *   KERNEL32_PROCESSOR     processor architecture: 9 64-bit (default), 0 32-bit, others unknown
@@ -53,9 +54,24 @@ int GetVersionExA(OSVERSIONINFOEXA *info)
     return 1;
 }
 
-/* Only the first field, dwOemId, is filled: the processor architecture in its low 16 bits. */
-int GetSystemInfo(unsigned int *dwOemId)
+typedef struct
 {
-    *dwOemId = (unsigned int)atoi(Setting("KERNEL32_PROCESSOR", "9"));
-    return 1;
+    unsigned int dwOemId; /* the processor architecture in its low 16 bits */
+    unsigned int dwPageSize;
+    void *lpMinimumApplicationAddress;
+    void *lpMaximumApplicationAddress;
+    size_t dwActiveProcessorMask;
+    unsigned int dwNumberOfProcessors;
+    unsigned int dwProcessorType;
+    unsigned int dwAllocationGranularity;
+    unsigned short wProcessorLevel;
+    unsigned short wProcessorRevision;
+} SYSTEM_INFO;
+
+/* The machine's own processor, whatever the calling process is built for. The whole structure is
+   written, as Windows does, but only dwOemId is read, so the other fields stay 0. */
+void GetNativeSystemInfo(SYSTEM_INFO *info)
+{
+    memset(info, 0, sizeof(*info));
+    info->dwOemId = (unsigned int)atoi(Setting("KERNEL32_PROCESSOR", "9"));
 }
