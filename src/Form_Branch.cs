@@ -1322,8 +1322,8 @@ namespace SynoFen
                             }
 
                             // Without a usable uninstall command inside the driver store, only the
-                            // entry's registry key is removed.
-                            if (installFlag)
+                            // entry's registry key is removed. The publisher's other products stay.
+                            if (installFlag && name != null && (name.IndexOf("OptoPort") >= 0 || name.IndexOf("optousb") >= 0))
                             {
                                 // To delete the different version driver
                                 if (CheckUninstallCondition(publisher, name, ver, uninst))

@@ -117,14 +117,18 @@ namespace SynoFen.Tests
         }
 
         [Fact]
-        public void InstallRemovesTheEntryOfAnOlderVersion()
+        public void InstallRemovesTheEntryOfAnOlderVersionButNotOtherProducts()
         {
             string oldEntry = UninstallKey + @"\OptoPortOld";
             WriteKey(oldEntry, "Publisher", "DORVAVIK CO.,LTD", "DisplayName", "Windows Driver Package - DORVAVIK CO.,LTD (OptoPortService) Ports",
                 "DisplayVersion", "05/10/2019 2.0.0.0", "UninstallString", @"C:\Program Files\DIFX\DPInst.exe /u C:\OptoPort\OptoPort.inf");
+            string otherProduct = UninstallKey + @"\ReaderUtility";
+            WriteKey(otherProduct, "Publisher", "DORVAVIK CO.,LTD", "DisplayName", "Mivanix Code Reader Utility",
+                "DisplayVersion", "1.2.0", "UninstallString", @"C:\Program Files\Mivanix\uninst.exe");
 
             Assert.Equal(0, Run("/s"));
             Assert.False(Directory.Exists(KeyFolder(oldEntry)));
+            Assert.True(Directory.Exists(KeyFolder(otherProduct)));
             Assert.Single(Entries(), entry => entry.Contains(" 3.0.0.0<"));
             Assert.Contains("DeleteUninstallRegistry OK!!", Log());
         }
