@@ -1356,11 +1356,9 @@ namespace SynoFen
 
         public bool CheckDriverVersion(string pub, string name, string ver)
         {
-            if (pub != null)
+            if (pub != null && name != null && ver != null)
             {
-                // name and ver must be non-null here. A null throws, and the caller's catch turns
-                // that into "n".
-                if (name.IndexOf("OptoPort") > 0 || name.IndexOf("optousb") > 0)
+                if (name.IndexOf("OptoPort") >= 0 || name.IndexOf("optousb") >= 0)
                 {
                     string splitVer = ver.Substring(ver.IndexOf(" ") + 1);
                     if (splitVer != null)
@@ -1400,8 +1398,11 @@ namespace SynoFen
             // "...\DPInst.exe". Skipping 8 characters past ".exe" (".exe /u ") gives path2
             // "C:\p\a.inf".
             string path1 = uninst.Substring(0, index2 + 4);
-            // When uninst ends within 4 characters after ".exe", this throws. The caller's catch
-            // then ends the whole scan.
+            // When uninst ends within 4 characters after ".exe", there is no argument file.
+            if (uninst.Length < index2 + 8)
+            {
+                return false;
+            }
             string path2 = uninst.Substring(index2 + 8);
 
             if (path1 != null && path2 != null && File.Exists(path1) && File.Exists(path2))
