@@ -1006,15 +1006,19 @@ namespace SynoFen
             }
             try
             {
-                // DeleteSubKeyTree throws when the subkey is missing. If optousb is absent,
-                // optovcm is not tried and the method returns false.
-                localKey.DeleteSubKeyTree("optousb");
+                // A missing optousb is skipped, so optovcm is still tried. DeleteSubKeyTree throws
+                // when optovcm is missing, and the method returns false.
+                localKey.DeleteSubKeyTree("optousb", false);
                 localKey.DeleteSubKeyTree("optovcm");
             }
             catch (Exception e)
             {
                 LogOutput("DeleteOldRegistry Error =" + e.Message);
                 return false;
+            }
+            finally
+            {
+                localKey.Close();
             }
             return true;
         }
