@@ -581,6 +581,7 @@ namespace SynoFen
             string keyName = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
             RegistryKey rKeyParent = Registry.LocalMachine.OpenSubKey( keyName );
             string[] nameList = rKeyParent.GetSubKeyNames();
+            rKeyParent.Close();
             foreach ( string rKeyChildString in nameList )
             {
                 string rKeyChildPath = keyName + @"\" + rKeyChildString;
@@ -600,13 +601,16 @@ namespace SynoFen
                         string version = instVersion.Substring( instVersion.IndexOf( " " ) + 1 );
                         if ( version == Properties.Resources.String_DriverVersion )
                         {	//インストーラのバージョンと比較して同じ時
+                            rKeyChildKeys.Close();
                             return "s";
                         }
                         // The first matching driver entry wins. Its full path below HKLM is
                         // returned so UninstallDifferentVersion can reopen it.
+                        rKeyChildKeys.Close();
                         return rKeyChildPath;   // UsbDriverInstaller.XXXX.Driver.YYY.ZZZ
                     }
                 }
+                rKeyChildKeys.Close();
             }
             return "n";
         }
@@ -629,6 +633,7 @@ namespace SynoFen
             RegistryKey rKey = Registry.LocalMachine.OpenSubKey( regKeyName );
 
             string val = (string)rKey.GetValue( "UninstallString" );
+            rKey.Close();
 
             // 確認メッセージ
             DialogResult result = MessageBox.Show( Properties.Resources.String_Question, "Different version"

@@ -744,10 +744,11 @@ namespace SynoFen
                 return false;
             }
 
+            FileStream wFileStream = null;
             try
             {
                 File.Create(fullPath).Close();
-                FileStream wFileStream = new FileStream(fullPath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete | FileShare.Inheritable);
+                wFileStream = new FileStream(fullPath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete | FileShare.Inheritable);
                 BinaryWriter wBinaryWriter = new BinaryWriter(wFileStream);
                 // Writes the first length bytes of the resource. The callers always pass the full
                 // array length.
@@ -758,6 +759,10 @@ namespace SynoFen
             }
             catch (Exception e)
             {
+                if (wFileStream != null)
+                {
+                    wFileStream.Close();
+                }
                 if (!silentFlag)
                 {
                     MessageBox.Show(e.ToString(), "Exception MakeFile", MessageBoxButtons.OK, MessageBoxIcon.Error);
