@@ -966,7 +966,7 @@ namespace SynoFen
         {
             // Both searches match file contents case-sensitively, because ignoreCase is false.
             // Only the lower-case hardware IDs are found, in .inf and .PNF files.
-            string targetDirectory = @"C:\Windows\inf";
+            string targetDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "inf");
 
             try
             {
