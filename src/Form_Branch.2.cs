@@ -592,8 +592,8 @@ namespace SynoFen
                 {
                     string name = (string)rKeyChildKeys.GetValue( "DisplayName" );
                     string instVersion = (string)rKeyChildKeys.GetValue( "DisplayVersion" );
-                    // The display name must contain "optousb".
-                    if ( name.IndexOf( "optousb" ) >= 0 )
+                    // The display name must contain "optousb". An entry without one is skipped.
+                    if ( name != null && name.IndexOf( "optousb" ) >= 0 )
                     {	//ドライバであること
                         // The version is taken as the text after the first space. "Driver 1.0"
                         // gives "1.0". With no space, IndexOf returns -1, so the whole string is
