@@ -108,7 +108,7 @@ namespace SynoFen
         private const string Folder64 = @"\amd64";
 
         private const string DPInstExe = @"\DPInst.exe";
-        private const string JpnRes = @"\" + "ja-JP" + @"\Installer.resources.dll";
+        private const string JpnRes = @"\ja-JP\Installer.resources.dll";
         private const string OptoPortInf = @"\OptoPort.inf";
         private const string OptoPortSys = @"\OptoPort.sys";
         private const string OptoPortCat = @"\optoport.cat";
@@ -250,7 +250,7 @@ namespace SynoFen
 
             // Only workstation (1) and server (3) product types are checked against the version
             // rules below.
-            if ((osVersion.wProductType == VER_NT_WORKSTATION) || (osVersion.wProductType == 0x3))
+            if ((osVersion.wProductType == VER_NT_WORKSTATION) || (osVersion.wProductType == VER_NT_SERVER))
             {
                 // Accepted versions are 6.1, 6.2, 6.3 and 10.0 to 10.2. Every 5.x version, 6.0 and
                 // any other major version fails.
@@ -839,7 +839,7 @@ namespace SynoFen
             else
             {
                 // The INF path is quoted so a root containing spaces stays one argument.
-                startInfo.Arguments = " /lm /sw /u \"" + root + @"\OptoPort.inf" + "\"";
+                startInfo.Arguments = " /lm /sw /u \"" + root + OptoPortInf + "\"";
             }
 
             try
