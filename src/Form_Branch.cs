@@ -324,9 +324,7 @@ namespace SynoFen
                 return;
             }
 
-            UInt32 processorType = sysInfo.dwOemId;
-
-            switch (processorType)
+            switch (sysInfo.dwOemId)
             {
                 case 0:
                     {
@@ -508,8 +506,7 @@ namespace SynoFen
                 LogOutput("Delete Connect Device History OK!!");
             }
 
-            UInt32 processorType = sysInfo.dwOemId;
-            switch (processorType)
+            switch (sysInfo.dwOemId)
             {
                 case 0:
                     {
@@ -999,10 +996,9 @@ namespace SynoFen
 
         bool DeleteOldRegistry()
         {
-            RegistryKey localKey = Registry.LocalMachine;
             // This uses ControlSet001, not CurrentControlSet, so it edits that control set
             // directly.
-            localKey = localKey.OpenSubKey(@"SYSTEM\ControlSet001\services", true);
+            RegistryKey localKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\ControlSet001\services", true);
 
             if (localKey == null)
             {
@@ -1030,9 +1026,7 @@ namespace SynoFen
 
         bool DeleteRegistry()
         {
-            RegistryKey localKey = Registry.LocalMachine;
-
-            localKey = localKey.OpenSubKey(@"SYSTEM\ControlSet001\services", true);
+            RegistryKey localKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\ControlSet001\services", true);
 
             if (localKey == null)
             {
@@ -1060,9 +1054,7 @@ namespace SynoFen
 
         bool DeleteUninstallRegistry(string uninstallRegistory)
         {
-            RegistryKey localKey = Registry.LocalMachine;
-
-            localKey = localKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", true);
+            RegistryKey localKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", true);
 
             if (localKey == null)
             {
@@ -1295,8 +1287,7 @@ namespace SynoFen
             string UNINSTALL_REGISTORY = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
             string name, publisher, ver, uninst;
 
-            RegistryKey localKey = null;
-            localKey = Registry.LocalMachine.OpenSubKey(UNINSTALL_REGISTORY, false);
+            RegistryKey localKey = Registry.LocalMachine.OpenSubKey(UNINSTALL_REGISTORY, false);
             if (localKey == null)
             {
                 // No regedit
@@ -1510,8 +1501,7 @@ namespace SynoFen
             psStartInfo.CreateNoWindow = true;
             psStartInfo.UseShellExecute = false;
 
-            RegistryKey localKey = Registry.LocalMachine;
-            localKey = localKey.OpenSubKey(regKey, false);
+            RegistryKey localKey = Registry.LocalMachine.OpenSubKey(regKey, false);
             // regKey must contain "USB\VID_065A". Otherwise IndexOf returns -1 and Substring
             // throws before the null check. Example: "SYSTEM\...\USB\VID_065A&PID_0009" gives
             // "USB\VID_065A&PID_0009".
@@ -1534,7 +1524,7 @@ namespace SynoFen
                     {
                         // Each subkey under the device key is one instance. The argument becomes
                         // remove @"USB\VID_065A&PID_0009\<subkey>".
-                        psStartInfo.Arguments = "remove @\"" + regKeyNew + @"\" + subkey.ToString() + "\"";
+                        psStartInfo.Arguments = "remove @\"" + regKeyNew + @"\" + subkey + "\"";
                         var process = System.Diagnostics.Process.Start(psStartInfo);
                         process.WaitForExit();
                         process.Dispose();
