@@ -232,29 +232,27 @@ namespace SynoFen
             // To deal with a different OS
             this.osVersion = true;
             this.textBox1.Text += Resources.String_OSVersionCheck + "\r\n";
-            // This local has the same name as the osVersion flag field, which is why the flag
-            // above is written through this.
-            OSVERSIONINFOEX osVersion = new OSVERSIONINFOEX();
-            osVersion.dwOSVersionInfoSize = OSVERSIONINFOEX_SIZE;
-            int retCode = GetVersionEx(ref osVersion);
+            OSVERSIONINFOEX versionInfo = new OSVERSIONINFOEX();
+            versionInfo.dwOSVersionInfoSize = OSVERSIONINFOEX_SIZE;
+            int retCode = GetVersionEx(ref versionInfo);
             // GetVersionExA returns 0 when it rejects the size. The retry with the plain size
             // fills only the first 148 bytes, so the service pack, suite and product type fields
             // stay 0.
             if (retCode == 0)
             {
-                osVersion.dwOSVersionInfoSize = OSVERSIONINFO_SIZE;
-                GetVersionEx(ref osVersion);
+                versionInfo.dwOSVersionInfoSize = OSVERSIONINFO_SIZE;
+                GetVersionEx(ref versionInfo);
             }
 
-            this.textBox1.Text += "  Version: " + osVersion.dwMajorVersion.ToString() + "." + osVersion.dwMinorVersion.ToString();
+            this.textBox1.Text += "  Version: " + versionInfo.dwMajorVersion.ToString() + "." + versionInfo.dwMinorVersion.ToString();
 
             // Only workstation (1) and server (3) product types are checked against the version
             // rules below.
-            if ((osVersion.wProductType == VER_NT_WORKSTATION) || (osVersion.wProductType == VER_NT_SERVER))
+            if ((versionInfo.wProductType == VER_NT_WORKSTATION) || (versionInfo.wProductType == VER_NT_SERVER))
             {
                 // Accepted versions are 6.1, 6.2, 6.3 and 10.0 to 10.2. Every 5.x version, 6.0 and
                 // any other major version fails.
-                switch (osVersion.dwMajorVersion)
+                switch (versionInfo.dwMajorVersion)
                 {
                     // For Windows XP Family
                     case 5:
@@ -265,7 +263,7 @@ namespace SynoFen
                     // For Windows Vista or 7 Family
                     case 6:
                         {
-                            switch (osVersion.dwMinorVersion)
+                            switch (versionInfo.dwMinorVersion)
                             {
                                 case 1:         // Windows 7
                                 case 2:         // Windows 8
@@ -281,7 +279,7 @@ namespace SynoFen
                     // For Windows 10 Family
                     case 10:
                         {
-                            switch (osVersion.dwMinorVersion)
+                            switch (versionInfo.dwMinorVersion)
                             {
                                 case 0:             // Windows 10
                                 case 1:             // Windows 10
@@ -302,7 +300,7 @@ namespace SynoFen
                 }
             }
 
-            LogOutput("OS Version : " + osVersion.dwMajorVersion + "." + osVersion.dwMinorVersion);
+            LogOutput("OS Version : " + versionInfo.dwMajorVersion + "." + versionInfo.dwMinorVersion);
 
             if (this.osVersion)
             {
@@ -410,9 +408,9 @@ namespace SynoFen
             if (!silentFlag)
             {
                 Cursor.Current = wCursor;
-                Form_FinishInst Form_FinishInst = new Form_FinishInst();
-                Form_FinishInst.ShowDialog();
-                Form_FinishInst.Dispose();
+                Form_FinishInst finishForm = new Form_FinishInst();
+                finishForm.ShowDialog();
+                finishForm.Dispose();
             }
 
             Environment.ExitCode = 0;
@@ -582,9 +580,9 @@ namespace SynoFen
             if (!silentFlag)
             {
                 Cursor.Current = wCursor;
-                Form_FinishUninst Form_FinishUninst = new Form_FinishUninst();
-                Form_FinishUninst.ShowDialog();
-                Form_FinishUninst.Dispose();
+                Form_FinishUninst finishForm = new Form_FinishUninst();
+                finishForm.ShowDialog();
+                finishForm.Dispose();
             }
 
             Environment.ExitCode = 0;
@@ -1052,7 +1050,7 @@ namespace SynoFen
             return true;
         }
 
-        bool DeleteUninstallRegistry(string uninstallRegistory)
+        bool DeleteUninstallRegistry(string subkeyName)
         {
             RegistryKey localKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", true);
 
@@ -1065,7 +1063,7 @@ namespace SynoFen
             {
                 // The name is resolved relative to the opened Uninstall key. If no such subkey
                 // exists, the call throws and the method returns false.
-                localKey.DeleteSubKeyTree(uninstallRegistory);
+                localKey.DeleteSubKeyTree(subkeyName);
                 LogOutput("DeleteUninstallRegistry OK!!");
             }
             catch (Exception e)
@@ -1186,10 +1184,10 @@ namespace SynoFen
             //Acquisition of object from ManagementClass of Win32_PnPEntity
             foreach (ManagementObject manageObj in manageObjCol)
             {
-                object keep = manageObj.GetPropertyValue("name");
-                if (keep != null)
+                object nameValue = manageObj.GetPropertyValue("name");
+                if (nameValue != null)
                 {
-                    String value = keep.ToString();
+                    String value = nameValue.ToString();
                     if (reg.IsMatch(value))
                     {
                         result.Add(value);
@@ -1217,13 +1215,13 @@ namespace SynoFen
             // Keeps the text from index 28 on and strips the parentheses. If that part is
             // "(COM3)", the result is "COM3". Names shorter than 28 characters throw
             // ArgumentOutOfRangeException.
-            string rs = deviceName.Substring(28);
-            char[] cs = { '(', ')' };
-            foreach (char a in cs)
+            string portName = deviceName.Substring(28);
+            char[] parentheses = { '(', ')' };
+            foreach (char parenthesis in parentheses)
             {
-                rs = rs.Replace(a.ToString(), "");
+                portName = portName.Replace(parenthesis.ToString(), "");
             }
-            return rs;
+            return portName;
         }
 
         private void Form_Branch_Load(object sender, EventArgs e)
@@ -1284,10 +1282,10 @@ namespace SynoFen
 
         public string CheckAndUnInstallFormerVersion(bool installFlag)
         {
-            string UNINSTALL_REGISTORY = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+            string uninstallKeyName = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
             string name, publisher, ver, uninst;
 
-            RegistryKey localKey = Registry.LocalMachine.OpenSubKey(UNINSTALL_REGISTORY, false);
+            RegistryKey localKey = Registry.LocalMachine.OpenSubKey(uninstallKeyName, false);
             if (localKey == null)
             {
                 // No regedit
@@ -1298,7 +1296,7 @@ namespace SynoFen
             {
                 foreach (string subkey in localKey.GetSubKeyNames())
                 {
-                    string regKey = UNINSTALL_REGISTORY + "\\" + subkey;
+                    string regKey = uninstallKeyName + "\\" + subkey;
                     RegistryKey subkeyReg = Registry.LocalMachine.OpenSubKey(regKey, false);
                     if (subkeyReg != null)
                     {
@@ -1506,7 +1504,7 @@ namespace SynoFen
             // throws before the null check. Example: "SYSTEM\...\USB\VID_065A&PID_0009" gives
             // "USB\VID_065A&PID_0009".
             int ind = regKey.IndexOf("USB\\VID_065A");
-            string regKeyNew = regKey.Substring(ind);
+            string deviceId = regKey.Substring(ind);
 
             if (localKey == null)
             {
@@ -1524,7 +1522,7 @@ namespace SynoFen
                     {
                         // Each subkey under the device key is one instance. The argument becomes
                         // remove @"USB\VID_065A&PID_0009\<subkey>".
-                        psStartInfo.Arguments = "remove @\"" + regKeyNew + @"\" + subkey + "\"";
+                        psStartInfo.Arguments = "remove @\"" + deviceId + @"\" + subkey + "\"";
                         var process = System.Diagnostics.Process.Start(psStartInfo);
                         process.WaitForExit();
                         process.Dispose();
