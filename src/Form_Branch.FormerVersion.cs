@@ -285,13 +285,13 @@ namespace SynoFen
                 this.textBox1.Text += Properties.Resources.String_InstalledDiff + "\r\n";
                 // 0 means the user declined, 1 means the old version's uninstaller ran, and 2
                 // means starting or waiting on it threw. Only 1 lets the install continue.
-                int converseValue = UninstallDifferentVersion( reg );
-                if ( converseValue == 0 )
+                int uninstallResult = UninstallDifferentVersion( reg );
+                if ( uninstallResult == 0 )
                 {
                     this.textBox1.Text += Properties.Resources.String_Cancel + "\r\n";
                     return;
                 }
-                else if ( converseValue == 1 )
+                else if ( uninstallResult == 1 )
                 {
                     this.textBox1.Text += Properties.Resources.String_UninstallationFinish + "\r\n";
                 }
@@ -587,8 +587,8 @@ namespace SynoFen
                 string rKeyChildPath = keyName + @"\" + rKeyChildString;
                 RegistryKey rKeyChildKeys = Registry.LocalMachine.OpenSubKey( rKeyChildPath );
 
-                string val = (string)rKeyChildKeys.GetValue( "Publisher" );
-                if ( val == Properties.Resources.String_Manufacturer )
+                string publisher = (string)rKeyChildKeys.GetValue( "Publisher" );
+                if ( publisher == Properties.Resources.String_Manufacturer )
                 {
                     string name = (string)rKeyChildKeys.GetValue( "DisplayName" );
                     string instVersion = (string)rKeyChildKeys.GetValue( "DisplayVersion" );
@@ -632,7 +632,7 @@ namespace SynoFen
 
             RegistryKey rKey = Registry.LocalMachine.OpenSubKey( regKeyName );
 
-            string val = (string)rKey.GetValue( "UninstallString" );
+            string uninstallString = (string)rKey.GetValue( "UninstallString" );
             rKey.Close();
 
             // 確認メッセージ
@@ -649,8 +649,8 @@ namespace SynoFen
                 ProcessStartInfo pi = new ProcessStartInfo();
                 // The uninstall command is split at the first ".exe". For example, "prog.exe /q"
                 // gives FileName "prog.exe" and Arguments " /q /S".
-                pi.FileName = val.Substring( 0, val.IndexOf( ".exe" ) + 4 );
-                pi.Arguments = val.Substring( val.IndexOf( ".exe" ) + 4 ) + " /S";
+                pi.FileName = uninstallString.Substring( 0, uninstallString.IndexOf( ".exe" ) + 4 );
+                pi.Arguments = uninstallString.Substring( uninstallString.IndexOf( ".exe" ) + 4 ) + " /S";
                 Process p = Process.Start( pi );
                 // This waits for the old uninstaller to exit so the earlier driver is gone before
                 // the version checks and the new install continue.
@@ -759,10 +759,10 @@ namespace SynoFen
          *******************************************************/
         private bool MakeFile( byte[] resource, int length, string path )
         {
-            string converseString = root + path;
+            string fullPath = root + path;
             // An existing file is treated as failure rather than overwritten. Callers rely on
             // DeleteFiles having cleared the folder beforehand.
-            if ( File.Exists( converseString ) )
+            if ( File.Exists( fullPath ) )
             {
                 return false;
             }
@@ -772,8 +772,8 @@ namespace SynoFen
             {
                 // Create is closed at once so its handle is released before the file is opened
                 // again for writing.
-                File.Create( converseString ).Close();
-                FileStream stream = new FileStream( converseString
+                File.Create( fullPath ).Close();
+                FileStream stream = new FileStream( fullPath
                                                     , FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete | FileShare.Inheritable );
                 //FileShareの引数は、他のプロセスから共有を許す権限、無指定だとアクセスができない状態となり、ファイル作成ができない。
                 BinaryWriter writer = new BinaryWriter( stream );
